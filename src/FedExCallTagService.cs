@@ -20,8 +20,8 @@ namespace Brirero.Parcel.FedExLib
         /// This is the beta endpoint used when _TestFlag is set. It is chosen again for each
         /// request in InitializeRequest.
         /// </summary>
-        private const string TEST_URL = @"https://wsbeta.fedex.com:443/web-services/ship";
-        private const string PRODUCTION_URL = @"https://ws.fedex.com:443/web-services/ship";
+        private static readonly string TEST_URL = (System.Configuration.ConfigurationManager.AppSettings["FedExTestUrl"] ?? @"https://wsbeta.fedex.com:443/web-services") + "/ship";
+        private static readonly string PRODUCTION_URL = (System.Configuration.ConfigurationManager.AppSettings["FedExProductionUrl"] ?? @"https://ws.fedex.com:443/web-services") + "/ship";
         #endregion
 
         #region "Class Level Declarations"

@@ -26,10 +26,10 @@ namespace Brirero.Parcel.FedExLib
 		#region Constants
 
 		/// <summary> Test url</summary>
-		private const string TEST_URL = "https://wsbeta.fedex.com:443/web-services/ship";
+		private static readonly string TEST_URL = (System.Configuration.ConfigurationManager.AppSettings["FedExTestUrl"] ?? "https://wsbeta.fedex.com:443/web-services") + "/ship";
 
 		/// <summary> Production url</summary>
-		private const string PRODUCTION_URL = "https://ws.fedex.com:443/web-services/ship";
+		private static readonly string PRODUCTION_URL = (System.Configuration.ConfigurationManager.AppSettings["FedExProductionUrl"] ?? "https://ws.fedex.com:443/web-services") + "/ship";
 			
 		#endregion // Constants
 

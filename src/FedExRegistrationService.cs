@@ -15,8 +15,8 @@ namespace Brirero.Parcel.FedExLib
 	public sealed class FedExRegistrationService : ExtensionLibBase, IFedExRegistrationService, IExtensionLib
 	{
 		#region Constants
-		private const string TEST_URL = "https://wsbeta.fedex.com:443/web-services";
-		private const string PRODUCTION_URL = "https://ws.fedex.com:443/web-services";
+		private static readonly string TEST_URL = System.Configuration.ConfigurationManager.AppSettings["FedExTestUrl"] ?? "https://wsbeta.fedex.com:443/web-services";
+		private static readonly string PRODUCTION_URL = System.Configuration.ConfigurationManager.AppSettings["FedExProductionUrl"] ?? "https://ws.fedex.com:443/web-services";
 		#endregion
 
 		#region Private Variables
@@ -587,7 +587,7 @@ namespace Brirero.Parcel.FedExLib
 				ClientProductId = _CertProductID,
 				ClientProductVersion = _CertProductVersion
 			};
-			versionRequest.VendorProductPlatform = ReqExtDefines.GetProductSuite(Properties.Resources.wsCSPP);
+			versionRequest.VendorProductPlatform = ReqExtDefines.GetProductSuite(Properties.Resources.DefaultProductSuite);
 			_TransLog.InfoFormat("Account Number: {0}", _CustomerAccountNumber);
 
 			try
