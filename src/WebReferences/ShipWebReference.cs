@@ -153,9 +153,6 @@ namespace Brirero.Parcel.FedExLib.ShipWebReference {
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("Notifications")]
         public Notification[] Notifications;
-        
-        /// <remarks/>
-        public TransactionDetail TransactionDetail;
     }
     
     /// <remarks/>

@@ -142,7 +142,7 @@ namespace FedExWebServices
 
 				try
 				{
-					Answer(context);
+					Respond(context);
 				}
 				catch (Exception ex)
 				{
@@ -155,7 +155,7 @@ namespace FedExWebServices
 			}
 		}
 
-		private void Answer(HttpListenerContext context)
+		private void Respond(HttpListenerContext context)
 		{
 			string path = context.Request.Url.AbsolutePath.TrimEnd('/');
 			bool beta = path.StartsWith("/beta/");
