@@ -467,12 +467,11 @@ namespace FedExWebServices
 			{
 				User user = AuthenticateAccount(request, true);
 				string number = request.ConfirmationNumber;
-				Tag tag;
+				Tag tag = null;
 				Require(!_CancelledTags.Contains(number ?? ""), "Tag " + number + " is already cancelled.");
 				Require(number != null && _Tags.TryGetValue(number, out tag) && tag.Account == user.Account,
 					"No tag with confirmation number " + number + " for account " + user.Account + ".");
 
-				tag = _Tags[number];
 				if (!string.IsNullOrEmpty(request.DispatchLocationId))
 				{
 					Require(request.DispatchLocationId == tag.Location, "Tag " + number + " is not dispatched to " + request.DispatchLocationId + ".");
