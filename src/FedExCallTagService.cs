@@ -1236,7 +1236,7 @@ namespace Brirero.Parcel.FedExLib
                     PersonName = _ShipFromAttention,
                     CompanyName = _ShipFromName,
                     PhoneNumber = _ShipFromPhone,
-                    EMailAddress = "someone@somewhere.example"
+                    EMailAddress = _ShipFromEmail
                 },
                 Address = new ShipWebReference.Address
                 {
@@ -1256,7 +1256,7 @@ namespace Brirero.Parcel.FedExLib
                     PersonName = _ShipToAttention,
                     CompanyName = _ShipToName,
                     PhoneNumber = _ShipToPhone,
-                    EMailAddress = "someone@somewhere.example"
+                    EMailAddress = _ShipToEmail
                 },
                 Address = new ShipWebReference.Address
                 {
@@ -1330,7 +1330,7 @@ namespace Brirero.Parcel.FedExLib
                     Value = Convert.ToDecimal(_WeightValue),
                     Units = (_MetricWeightUnits ? ShipWebReference.WeightUnits.KG : ShipWebReference.WeightUnits.LB)
                 },
-                ItemDescription = "TEST",
+                ItemDescription = _ItemDescription,
                 CustomerReferences = new ShipWebReference.CustomerReference[]
                 {
                     new ShipWebReference.CustomerReference
@@ -1587,17 +1587,28 @@ namespace Brirero.Parcel.FedExLib
                 tagCancelRequest.DispatchLocationId = _CancelDispatchLocationId;
             }
 
-            if (!String.IsNullOrEmpty(_CancelDispatchLocationId) )
+            // DispatchDate is sent only when given, read in the current culture. A date that
+            // can't be read ends the call with an error.
+            if (!String.IsNullOrEmpty(_CancelDispatchDate) )
             {
-                // Convert.ToDateTime uses the current culture, and an empty CancelDispatchDate
-                // throws FormatException, which is not caught here.
-                DateTime dt = Convert.ToDateTime(_CancelDispatchDate);
+                DateTime dt;
+                try
+                {
+                    dt = Convert.ToDateTime(_CancelDispatchDate);
+                }
+                catch (Exception Ex)
+                {
+                    Logger.ErrorEx("Exception thrown during Call Tag cancellation request.", Ex);
+                    SetError(String.Concat("An internal error has occured in ", "FedExLib.FedExCallTagService.CancelCallTag: ", Ex.Message));
+                    SetResult(ExtensionLibResultCode.Error, "Failed to process Fedex Call Tag cancellation.");
+                    return false;
+                }
                 tagCancelRequest.DispatchDate = dt;
                 tagCancelRequest.DispatchDateSpecified = true;
             }
             else
             {
-                tagCancelRequest.DispatchDateSpecified = true;
+                tagCancelRequest.DispatchDateSpecified = false;
             }
 
 

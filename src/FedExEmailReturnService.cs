@@ -913,6 +913,11 @@ namespace Brirero.Parcel.FedExLib
 			_ConfirmedAccessTime       = string.Empty;
 			_ConfirmedCutoffTime       = string.Empty;
 			_ConfirmedDeliveryCommit   = string.Empty;
+
+			// Clear Label Access Fields
+			_ConfirmedLabelURL         = string.Empty;
+			_ConfirmedLabelUserID      = string.Empty;
+			_ConfirmedLabelPassword    = string.Empty;
 			// Allow base class method to call all its derivatives
 			base.Reset();
 		}
@@ -1045,8 +1050,19 @@ namespace Brirero.Parcel.FedExLib
 			// Populate the TotalWeight
 			emailRequest.RequestedShipment.TotalWeight				  = new Weight();
 			// The total weight and the single line-item weight come from the same value and unit,
-			// so the shipment total always equals its one package.
-			emailRequest.RequestedShipment.TotalWeight.Value		  = Convert.ToDecimal(_WeightValue);
+			// so the shipment total always equals its one package. A weight that is not a number
+			// ends the call with an error here, before the line item reads it again.
+			try
+			{
+				emailRequest.RequestedShipment.TotalWeight.Value		  = Convert.ToDecimal(_WeightValue);
+			}
+			catch(Exception ex)
+			{
+				Logger.ErrorEx("Exception thrown during Fedex Email Return Label.", ex);
+				SetError("An internal error has occured in FedExLib.FedExEmailReturnService.RequestEmailReturnLabel: " + ex.Message);
+				SetResult( ResCode.Error, "Failed to process Fedex Email Return Label");
+				return false;
+			}
 			emailRequest.RequestedShipment.TotalWeight.ValueSpecified = true;
 			// A true MetricWeightUnits sends KG, otherwise LB. The number itself is never
 			// converted.
@@ -1329,7 +1345,7 @@ namespace Brirero.Parcel.FedExLib
 				catch(Exception ex)
 				{
 					// In test mode a missing label URL only raises a warning alert, and the method
-					// still returns true with _ConfirmedLabelURL left as it was. In production
+					// still returns true with _ConfirmedLabelURL left empty by Reset. In production
 					// mode it ends the call with an error.
 					if( !_TestFlag)
 					{

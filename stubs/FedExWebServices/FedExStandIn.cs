@@ -472,12 +472,12 @@ namespace FedExWebServices
 				Require(number != null && _Tags.TryGetValue(number, out tag) && tag.Account == user.Account,
 					"No tag with confirmation number " + number + " for account " + user.Account + ".");
 
+				// A location needs its date; a date, given alone or with it, must be the tag's.
 				if (!string.IsNullOrEmpty(request.DispatchLocationId))
-				{
 					Require(request.DispatchLocationId == tag.Location, "Tag " + number + " is not dispatched to " + request.DispatchLocationId + ".");
+				if (!string.IsNullOrEmpty(request.DispatchLocationId) || request.DispatchDateSpecified)
 					Require(request.DispatchDateSpecified && request.DispatchDate.Date == tag.DispatchDate.Date,
 						"Tag " + number + " is not dispatched on " + request.DispatchDate.ToString("yyyy-MM-dd") + ".");
-				}
 				_Tags.Remove(number);
 				_CancelledTags.Add(number);
 

@@ -40,6 +40,16 @@ namespace FedExLib.Tests
 			Assert.Equal(8, emailReturn.ConfirmedLabelUserID.Length);
 			Assert.Equal(10, emailReturn.ConfirmedLabelPassword.Length);
 			Assert.Equal("", emailReturn.WarningAlerts);
+
+			// A weight that is no number fails the next request, which keeps no label access of
+			// the one before.
+			emailReturn.WeightValue = "";
+			Assert.False(emailReturn.RequestEmailReturnLabel());
+			Assert.Equal((uint)ExtensionLibResultCode.Error, emailReturn.ResultCode);
+			Assert.Contains("FedExLib.FedExEmailReturnService.RequestEmailReturnLabel", emailReturn.ErrorMessage);
+			Assert.Equal("", emailReturn.ConfirmedLabelURL);
+			Assert.Equal("", emailReturn.ConfirmedLabelUserID);
+			Assert.Equal("", emailReturn.ConfirmedLabelPassword);
 		}
 
 		[Fact]
