@@ -865,14 +865,29 @@ namespace Brirero.Parcel.FedExLib
             tagRequest.ClientDetail.AccountNumber = _CustomerAccountNumber;
             tagRequest.ClientDetail.MeterNumber = _CustomerMeterNumber;
 
-            // Determine Current Ship DateTime.
-            DateTime shipDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ShipDate + " " + _ShipTime), DateTimeKind.Local);
+            // A date, time or weight that can't be read ends the call with an error.
+            DateTime shipDateTimeKindAware, readyDateTimeKindAware, pickupDateTimeKindAware;
+            decimal weightValue;
+            try
+            {
+                // Determine Current Ship DateTime.
+                shipDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ShipDate + " " + _ShipTime), DateTimeKind.Local);
 
-            // Determine Shipment Ready DateTime.
-            DateTime readyDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ReadyDate + " " + _ReadyTime), DateTimeKind.Local); ;
+                // Determine Shipment Ready DateTime.
+                readyDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ReadyDate + " " + _ReadyTime), DateTimeKind.Local); ;
 
-            // Determine Shipment Pickup DateTime.
-            DateTime pickupDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ReadyDate + " " + _LatestPickupTime), DateTimeKind.Local); ;
+                // Determine Shipment Pickup DateTime.
+                pickupDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ReadyDate + " " + _LatestPickupTime), DateTimeKind.Local); ;
+
+                weightValue = Convert.ToDecimal(_WeightValue);
+            }
+            catch (Exception Ex)
+            {
+                Logger.ErrorEx("Exception thrown during Call Tag request.", Ex);
+                SetError(String.Concat("An internal error has occured in ", "FedExLib.FedExTrackService.RequestGroundCallTag: ", Ex.Message));
+                SetResult(ExtensionLibResultCode.Error, "Failed to process FedEx Call Tag.");
+                return false;
+            }
 
             // Populate the Requested Shipment.
             tagRequest.RequestedShipment = new ShipWebReference.RequestedShipment();
@@ -903,8 +918,7 @@ namespace Brirero.Parcel.FedExLib
                 tagRequest.RequestedShipment.TotalInsuredValue.Currency = (String.IsNullOrEmpty(_InsuredCurrencyCode) ? "USD" : _InsuredCurrencyCode);
             }
 
-            // Only the first address line is sent. ShipFromAddress2 and ShipFromAddress3 are
-            // ignored.
+            // Address line 2 is sent only when given. ShipFromAddress3 is ignored.
             tagRequest.RequestedShipment.Shipper = new ShipWebReference.Party
             {
                 Contact = new ShipWebReference.Contact
@@ -915,7 +929,7 @@ namespace Brirero.Parcel.FedExLib
                 },
                 Address = new ShipWebReference.Address
                 {
-                    StreetLines = new string[] { _ShipFromAddress1 },
+                    StreetLines = (String.IsNullOrEmpty(_ShipFromAddress2) ? new string[] { _ShipFromAddress1 } : new string[] { _ShipFromAddress1, _ShipFromAddress2 }),
                     City = _ShipFromCity,
                     StateOrProvinceCode = _ShipFromStateProv,
                     PostalCode = _ShipFromPostalCode,
@@ -934,7 +948,7 @@ namespace Brirero.Parcel.FedExLib
                 },
                 Address = new ShipWebReference.Address
                 {
-                    StreetLines = new string[] { _ShipToAddress1 },
+                    StreetLines = (String.IsNullOrEmpty(_ShipToAddress2) ? new string[] { _ShipToAddress1 } : new string[] { _ShipToAddress1, _ShipToAddress2 }),
                     City = _ShipToCity,
                     StateOrProvinceCode = _ShipToStateProv,
                     PostalCode = _ShipToPostalCode,
@@ -978,7 +992,7 @@ namespace Brirero.Parcel.FedExLib
                 {
                     Rma = new ShipWebReference.Rma
                     {
-                        Reason = "N/A"
+                        Reason = (String.IsNullOrEmpty(_RMAReason) ? "N/A" : _RMAReason)
                     },
                     ReturnType = ShipWebReference.ReturnType.FEDEX_TAG
                 }
@@ -995,15 +1009,14 @@ namespace Brirero.Parcel.FedExLib
                 CourierInstructions = _CourierInstructions
             };
 
-            // There is always one line item, numbered "1", whatever PackageCount says. An empty
-            // WeightValue throws FormatException here and is not caught.
+            // There is always one line item, numbered "1", whatever PackageCount says.
             tagRequest.RequestedShipment.RequestedPackageLineItems = new ShipWebReference.RequestedPackageLineItem[1];
             tagRequest.RequestedShipment.RequestedPackageLineItems[0] = new ShipWebReference.RequestedPackageLineItem
             {
                 SequenceNumber = "1", // Always use Sequence 1.
                 Weight = new ShipWebReference.Weight
                 {
-                    Value = Convert.ToDecimal(_WeightValue),
+                    Value = weightValue,
                     Units = (_MetricWeightUnits ? ShipWebReference.WeightUnits.KG : ShipWebReference.WeightUnits.LB)
                 },
                 ItemDescription = _ItemDescription,
@@ -1138,14 +1151,29 @@ namespace Brirero.Parcel.FedExLib
             tagRequest.ClientDetail.AccountNumber = _CustomerAccountNumber;
             tagRequest.ClientDetail.MeterNumber = _CustomerMeterNumber;
 
-            // Determine Current Ship DateTime.
-            DateTime shipDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ShipDate + " " + _ShipTime), DateTimeKind.Local);
+            // A date, time or weight that can't be read ends the call with an error.
+            DateTime shipDateTimeKindAware, readyDateTimeKindAware, pickupDateTimeKindAware;
+            decimal weightValue;
+            try
+            {
+                // Determine Current Ship DateTime.
+                shipDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ShipDate + " " + _ShipTime), DateTimeKind.Local);
 
-            // Determine Shipment Ready DateTime.
-            DateTime readyDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ReadyDate + " " + _ReadyTime), DateTimeKind.Local); ;
+                // Determine Shipment Ready DateTime.
+                readyDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ReadyDate + " " + _ReadyTime), DateTimeKind.Local); ;
 
-            // Determine Shipment Pickup DateTime.
-            DateTime pickupDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ReadyDate + " " + _LatestPickupTime), DateTimeKind.Local); ;
+                // Determine Shipment Pickup DateTime.
+                pickupDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ReadyDate + " " + _LatestPickupTime), DateTimeKind.Local); ;
+
+                weightValue = Convert.ToDecimal(_WeightValue);
+            }
+            catch (Exception Ex)
+            {
+                Logger.ErrorEx("Exception thrown during ExpressTag request.", Ex);
+                SetError(String.Concat("An internal error has occured in ", "FedExLib.FedExCallTagService.RequestExpressCallTag: ", Ex.Message));
+                SetResult(ExtensionLibResultCode.Error, "Failed to process Fedex ExpressTag.");
+                return false;
+            }
 
             // Convert Service and Packaging Type
             ShipWebReference.ServiceType serviceType;
@@ -1210,7 +1238,7 @@ namespace Brirero.Parcel.FedExLib
                 ShipTimestamp = shipDateTimeKindAware,
                 TotalWeight = new ShipWebReference.Weight
                 {
-                    Value = Convert.ToDecimal(_WeightValue),
+                    Value = weightValue,
                     Units = (_MetricWeightUnits ? ShipWebReference.WeightUnits.KG : ShipWebReference.WeightUnits.LB)
                 },
                 RateRequestTypes = new ShipWebReference.RateRequestType[1]
@@ -1240,7 +1268,7 @@ namespace Brirero.Parcel.FedExLib
                 },
                 Address = new ShipWebReference.Address
                 {
-                    StreetLines = new string[] { _ShipFromAddress1 },
+                    StreetLines = (String.IsNullOrEmpty(_ShipFromAddress2) ? new string[] { _ShipFromAddress1 } : new string[] { _ShipFromAddress1, _ShipFromAddress2 }),
                     City = _ShipFromCity,
                     StateOrProvinceCode = _ShipFromStateProv,
                     PostalCode = _ShipFromPostalCode,
@@ -1260,7 +1288,7 @@ namespace Brirero.Parcel.FedExLib
                 },
                 Address = new ShipWebReference.Address
                 {
-                    StreetLines = new string[] { _ShipToAddress1 },
+                    StreetLines = (String.IsNullOrEmpty(_ShipToAddress2) ? new string[] { _ShipToAddress1 } : new string[] { _ShipToAddress1, _ShipToAddress2 }),
                     City = _ShipToCity,
                     StateOrProvinceCode = _ShipToStateProv,
                     PostalCode = _ShipToPostalCode,
@@ -1327,7 +1355,7 @@ namespace Brirero.Parcel.FedExLib
                 SequenceNumber = "1", // Always use Sequence 1.
                 Weight = new ShipWebReference.Weight
                 {
-                    Value = Convert.ToDecimal(_WeightValue),
+                    Value = weightValue,
                     Units = (_MetricWeightUnits ? ShipWebReference.WeightUnits.KG : ShipWebReference.WeightUnits.LB)
                 },
                 ItemDescription = _ItemDescription,

@@ -1110,7 +1110,9 @@ namespace Brirero.Parcel.FedExLib
 			emailRequest.RequestedShipment.Shipper.Contact.PhoneNumber		= _ShipFromPhone;
 			// Shipper :: Origin address
 			emailRequest.RequestedShipment.Shipper.Address						= new Address();
-			emailRequest.RequestedShipment.Shipper.Address.StreetLines			= new string[] { _ShipFromAddress1 };
+			emailRequest.RequestedShipment.Shipper.Address.StreetLines			= string.IsNullOrEmpty(_ShipFromAddress2) ?
+						new string[] { _ShipFromAddress1 }  :
+						new string[] { _ShipFromAddress1 , _ShipFromAddress2 } ;
 			// StateOrProvinceCode and PostalCode are sent even when empty; only the email
 			// addresses are left out when blank.
 			emailRequest.RequestedShipment.Shipper.Address.City					= _ShipFromCity;
@@ -1134,8 +1136,8 @@ namespace Brirero.Parcel.FedExLib
 			emailRequest.RequestedShipment.Recipient.Contact.PhoneNumber                 = _ShipToPhone;
 			// Recipient :: Destination address
 			emailRequest.RequestedShipment.Recipient.Address                                      = new Address();
-			// Address line 2 is sent only when non-empty, giving one or two street lines. Address
-			// line 3 is never sent, and the shipper side sends only line 1.
+			// Address line 2 is sent only when non-empty, giving one or two street lines, as on the
+			// shipper side. Address line 3 is never sent.
 			emailRequest.RequestedShipment.Recipient.Address.StreetLines                          = string.IsNullOrEmpty(_ShipToAddress2) ?
 						new string[] { _ShipToAddress1 }  :
 						new string[] { _ShipToAddress1 , _ShipToAddress2 } ;
@@ -1506,8 +1508,7 @@ namespace Brirero.Parcel.FedExLib
 		private static OpenShipWebReference.ServiceType Convert020toService(string ServerCode)
 		{
 			// The input must be the exact two-character code after trimming. Any other value,
-			// including an empty string, falls to the default below instead of throwing, so the
-			// try/catch at the call site is not reached for unknown codes.
+			// including an empty string, throws, and the try/catch at the call site reports it.
 			switch(ServerCode)
 			{
 				case "01":  // ServiceType.FDXOVERNIGHT:		
@@ -1531,9 +1532,11 @@ namespace Brirero.Parcel.FedExLib
 				case "92":  // ServiceType.FDXGROUND:			
 					return OpenShipWebReference.ServiceType.FEDEX_GROUND;
 
-				// Unknown or empty service codes map here, for example "15" or "".
-				default:  // 15  ServiceType.INTERNATIONAL:    
+				case "15":  // ServiceType.INTERNATIONAL:    
 					return OpenShipWebReference.ServiceType.EUROPE_FIRST_INTERNATIONAL_PRIORITY;
+
+				default:
+					throw new ArgumentException("Unknown ServiceType code '" + ServerCode + "'.");
 			}
 		}
 		

@@ -31,6 +31,7 @@ namespace FedExLib.Tests
 				callTag.ReadyDate = "2026-12-15";
 				callTag.ReadyTime = "09:00:00";
 				callTag.LatestPickupTime = "17:00:00";
+				callTag.WeightValue = "4";
 				callTag.ServiceType = "PRIORITY_OVERNIGHT";
 				callTag.PackagingType = "5";
 
