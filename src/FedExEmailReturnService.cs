@@ -1589,7 +1589,6 @@ namespace Brirero.Parcel.FedExLib
 				CreateOpenShipmentReply reply = (CreateOpenShipmentReply)response;
 				
 				highestSeverity = reply.HighestSeverity;
-				TransactionDetail transactionDetail = reply.TransactionDetail;
 				notifications = reply.Notifications;
 			}
 

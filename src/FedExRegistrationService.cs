@@ -714,24 +714,21 @@ namespace Brirero.Parcel.FedExLib
 
 			if (response.GetType() == typeof(RegisterWebUserReply))
 			{
-				RegisterWebUserReply srresp = (RegisterWebUserReply)response;
-				highestSeverity = srresp.HighestSeverity;
-				TransactionDetail txnDetail = srresp?.TransactionDetail;
-				notifications = srresp?.Notifications;
+				RegisterWebUserReply reply = (RegisterWebUserReply)response;
+				highestSeverity = reply.HighestSeverity;
+				notifications = reply.Notifications;
 			}
 			else if (response.GetType() == typeof(SubscriptionReply))
 			{
-				SubscriptionReply srresp = (SubscriptionReply)response;
-				highestSeverity = srresp.HighestSeverity;
-				TransactionDetail txnDetail = srresp?.TransactionDetail;
-				notifications = srresp?.Notifications;
+				SubscriptionReply reply = (SubscriptionReply)response;
+				highestSeverity = reply.HighestSeverity;
+				notifications = reply.Notifications;
 			}
 			else if (response.GetType() == typeof(VersionCaptureReply))
 			{
-				VersionCaptureReply r1 = (VersionCaptureReply)response;
-				highestSeverity = r1.HighestSeverity;
-				TransactionDetail txnDetail = r1?.TransactionDetail;
-				notifications = r1?.Notifications;
+				VersionCaptureReply reply = (VersionCaptureReply)response;
+				highestSeverity = reply.HighestSeverity;
+				notifications = reply.Notifications;
 			}
 
 			// First check on the master status and set up the return result accordingly
