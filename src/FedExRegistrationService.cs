@@ -243,8 +243,8 @@ namespace Brirero.Parcel.FedExLib
 		private Brirero.Parcel.FedExLib.RegistrationWebReference.RegistrationService registerService = null;
 		private RegisterWebUserRequest regUserRequest = null;
 		private RegisterWebUserReply regUserResponse = null;
-		private SubscriptionRequest registerRequest = null;
-		private SubscriptionReply registerResponse = null;
+		private SubscriptionRequest subscribeRequest = null;
+		private SubscriptionReply subscribeResponse = null;
 		private VersionCaptureRequest versionRequest = null;
 		private VersionCaptureReply versionResponse = null;
 		#endregion
@@ -292,8 +292,8 @@ namespace Brirero.Parcel.FedExLib
 			regUserRequest = null;
 			regUserResponse = null;
 
-			registerRequest = null;
-			registerResponse = null;
+			subscribeRequest = null;
+			subscribeResponse = null;
 
 			versionRequest = null;
 			versionResponse = null;
@@ -460,14 +460,14 @@ namespace Brirero.Parcel.FedExLib
 			InitializeRequest(out webAuthentication, out transactionDetail, out TransactionID);
 
 			// Populate generic attributes of the FedEx Server Request.
-			registerRequest = new SubscriptionRequest
+			subscribeRequest = new SubscriptionRequest
 			{
 				TransactionDetail = transactionDetail,
 				WebAuthenticationDetail = webAuthentication,
 				Version = new VersionId()
 			};
 
-			registerRequest.ClientDetail = new ClientDetail
+			subscribeRequest.ClientDetail = new ClientDetail
 			{
 				AccountNumber = _CustomerAccountNumber
 			};
@@ -475,11 +475,11 @@ namespace Brirero.Parcel.FedExLib
 
 			// Both the CSP type and its Specified flag must be set. Without the flag, the SOAP
 			// serializer leaves CspType out of the request.
-			registerRequest.CspSolutionId = "014";
-			registerRequest.CspType = CspType.CERTIFIED_SOLUTION_PROVIDER;
-			registerRequest.CspTypeSpecified = true;
+			subscribeRequest.CspSolutionId = "014";
+			subscribeRequest.CspType = CspType.CERTIFIED_SOLUTION_PROVIDER;
+			subscribeRequest.CspTypeSpecified = true;
 
-			registerRequest.Subscriber = new Party
+			subscribeRequest.Subscriber = new Party
 			{
 				AccountNumber = _CustomerAccountNumber,
 				Contact = new Contact
@@ -498,7 +498,7 @@ namespace Brirero.Parcel.FedExLib
 				}
 			};
 
-			registerRequest.AccountShippingAddress = new Address
+			subscribeRequest.AccountShippingAddress = new Address
 			{
 				StreetLines = new string[] { _BillingAddress1 },
 				City = _BillingCity,
@@ -510,9 +510,9 @@ namespace Brirero.Parcel.FedExLib
 			try
 			{
 				_TransLog.InfoFormat("Connecting to FedEx Web Services ({0})...", registerService.Url);
-				registerResponse = registerService.subscription(registerRequest);
+				subscribeResponse = registerService.subscription(subscribeRequest);
 
-				results = ParseResponse("SubscribeResponse", registerResponse);
+				results = ParseResponse("SubscribeResponse", subscribeResponse);
 			}
 			catch (Exception e)
 			{
@@ -536,8 +536,8 @@ namespace Brirero.Parcel.FedExLib
 				{
 					// A success reply with no MeterDetail throws here and is reported as a missing
 					// meter number.
-					_SubscribeMeterNumber = registerResponse.MeterDetail.MeterNumber;
-					_CustomerMeterNumber = registerResponse.MeterDetail.MeterNumber;
+					_SubscribeMeterNumber = subscribeResponse.MeterDetail.MeterNumber;
+					_CustomerMeterNumber = subscribeResponse.MeterDetail.MeterNumber;
 					_TransLog.InfoFormat("Assigned Web Meter Number : {0}", _SubscribeMeterNumber);
 				}
 				catch (Exception e)
