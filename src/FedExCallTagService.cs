@@ -790,7 +790,7 @@ namespace Brirero.Parcel.FedExLib
             {
                 // If creation fails, the object is still constructed but shipService stays null.
                 // The failure can only be seen through the result code.
-                FedExWebServiceFunctions.HandleWSException("Failed to create FedExCallTagService: ShipService creation failed.", (ExtensionLibBase)this, ex);
+                FedExWebServiceFunctions.HandleWSException("Failed to create FedExCallTagService: ShipService creation failed.", this, ex);
                 this.SetResult(ExtensionLibResultCode.Failure, "Failed to create FedExCallTagService.");
                 return;
             }
@@ -874,10 +874,10 @@ namespace Brirero.Parcel.FedExLib
                 shipDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ShipDate + " " + _ShipTime), DateTimeKind.Local);
 
                 // Determine Shipment Ready DateTime.
-                readyDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ReadyDate + " " + _ReadyTime), DateTimeKind.Local); ;
+                readyDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ReadyDate + " " + _ReadyTime), DateTimeKind.Local);
 
                 // Determine Shipment Pickup DateTime.
-                pickupDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ReadyDate + " " + _LatestPickupTime), DateTimeKind.Local); ;
+                pickupDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ReadyDate + " " + _LatestPickupTime), DateTimeKind.Local);
 
                 weightValue = Convert.ToDecimal(_WeightValue);
             }
@@ -1160,10 +1160,10 @@ namespace Brirero.Parcel.FedExLib
                 shipDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ShipDate + " " + _ShipTime), DateTimeKind.Local);
 
                 // Determine Shipment Ready DateTime.
-                readyDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ReadyDate + " " + _ReadyTime), DateTimeKind.Local); ;
+                readyDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ReadyDate + " " + _ReadyTime), DateTimeKind.Local);
 
                 // Determine Shipment Pickup DateTime.
-                pickupDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ReadyDate + " " + _LatestPickupTime), DateTimeKind.Local); ;
+                pickupDateTimeKindAware = DateTime.SpecifyKind(Convert.ToDateTime(_ReadyDate + " " + _LatestPickupTime), DateTimeKind.Local);
 
                 weightValue = Convert.ToDecimal(_WeightValue);
             }
