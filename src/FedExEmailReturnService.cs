@@ -1182,10 +1182,9 @@ namespace Brirero.Parcel.FedExLib
 			}
 			catch
 			{
-				DateTime todaysDT = System.DateTime.Now;
 				// The fallback expiry is the current local time plus 29 days. For example, a call
 				// made at 10:15 gets an expiry 29 days later at 10:15.
-				expirationDateTime = todaysDT.AddDays( 29.0 );
+				expirationDateTime = System.DateTime.Now.AddDays( 29.0 );
 				_TransLog.Warn("Error attempting to use specified email expiration timestamp, defaulting to 30 days from today.");
 			}
 
