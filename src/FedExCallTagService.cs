@@ -632,8 +632,8 @@ namespace Brirero.Parcel.FedExLib
         /// </summary>
         public string ConfirmedLabelURL
         {
-            // Reset does not clear the label fields, and no method shown fills them, so they keep
-            // their starting empty values.
+            // Reset does not clear the label fields, and no method of this class fills them, so
+            // they keep their starting empty values.
             get { return _ConfirmedLabelURL; }
         }
 
